@@ -106,7 +106,7 @@ namespace PrintZDBarCode
                 // margins rather than the paper edge.
                 pd.OriginAtMargins = true;                
                 // The handler runs once per printed page, and faultList is captured, so each page
-                // replaces it with the next unprinted chunk. The next call re-splits only what is
+                // replaces it with what is left of the list. The next call re-splits only what is
                 // left.
                 pd.PrintPage += delegate (object sender, PrintPageEventArgs e)
                 {
@@ -127,11 +127,10 @@ namespace PrintZDBarCode
                     {
                         SOLRIFENPrintFailLabel(e, VIN, serialNo, arrList[0].ToString(), testerId, printRect);
 
-                        // Get the latest fault list into faultlist variable
+                        // The chunk just printed and its ';' are dropped, so faultList keeps what is
+                        // left of the list for the next page's pass.
+                        if (arrList.Count > 1) faultList = faultList.Substring(arrList[0].ToString().Length + 1);
                         arrList.RemoveAt(0);
-                        // The chunk just printed is dropped, so index 0 is now the first unprinted
-                        // chunk. It is stored for the next page's pass.
-                        if (arrList.Count > 0) faultList = arrList[0].ToString();
                     };
                     // Printing continues while chunks remain, so a long fault list spans as many
                     // pages as the rectangle needs.

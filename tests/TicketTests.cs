@@ -94,6 +94,30 @@ namespace PrintZDBarCode.Tests
         }
 
         [Fact]
+        public void LongFaultListSpansAsManyPagesAsItNeedsInOrder()
+        {
+            string faults = string.Join(";", Enumerable.Range(1, 70).Select(i => $"Fault {i:00}"));
+            Ticket ticket = Print(new[] { VIN, "SER2", "LANR7654321", "FAIL", faults, "T1" }, "FailCopies=1");
+            Assert.True(ticket.Pages > 2);
+            int last = 0;
+            string line = "";
+            // Under Mono a page shows about the first line of its chunk: each must start with the next
+            // fault, with no fault repeated or glued to another.
+            for (int page = 1; page <= ticket.Pages; page++)
+            {
+                line = Run(ticket.Dir, "pdftotext", "-layout", "-f", $"{page}", "-l", $"{page}", Pdf, "-")
+                    .Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("Fault "));
+                string[] shown = line.Split(';');
+                int first = int.Parse(shown[0].Substring(6, 2));
+                Assert.True(page == 1 ? first == 1 : first > last, line);
+                for (int i = 0; i < shown.Length - 1; i++)
+                    Assert.Equal($"Fault {first + i:00}", shown[i]);
+                last = first + shown.Length - 2;
+            }
+            Assert.EndsWith("Fault 70", line);
+        }
+
+        [Fact]
         public void UnlistedOrLowerCaseBarcodeTypeStillNamesItsFile()
         {
             Ticket ticket = Print(new[] { VIN, "SN42", "LANR7654321", "PASS", "", "T7" },
