@@ -72,7 +72,7 @@ namespace PrintZDBarCode.Tests
         public void PassTicketPrintsHeadersNumberVinAndBarcodes()
         {
             Ticket ticket = Print(new[] { VIN, "SN42", "LANR7654321", "pass", "", "T7" },
-                "FirstHeader=FIRSTHEAD", "SecondHeader=SECONDHEAD", "FirstPrefix=No", "SecondPrefix=VIN", "PassCopies=2", "FailCopies=3");
+                "FirstHeader=FIRSTHEAD", "SecondHeader=SECONDHEAD", "FirstPrefix=No", "PassCopies=2", "FailCopies=3");
             Assert.Equal("", ticket.Output);
             Assert.Equal(2, ticket.Pages);
             foreach (string shown in new[] { "FIRSTHEAD", "SECONDHEAD", "No765", "4321", VIN })
