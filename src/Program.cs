@@ -234,10 +234,14 @@ namespace PrintZDBarCode
                         else
                         {
                             // This removes the trailing ';' appended with the last fault that
-                            // fitted, before the chunk is stored.
-                            faultList = faultList.Substring(0,faultList.Length-1);
-                            arrList.Add(faultList);
-                            faultList = fault;
+                            // fitted, before the chunk is stored. A first fault too tall on its own
+                            // has nothing before it to store, and starts the chunk alone.
+                            if (faultList.Length > 0)
+                            {
+                                faultList = faultList.Substring(0,faultList.Length-1);
+                                arrList.Add(faultList);
+                            }
+                            faultList = fault + ";";
                         }
                     }
                 }

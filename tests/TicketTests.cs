@@ -118,6 +118,18 @@ namespace PrintZDBarCode.Tests
         }
 
         [Fact]
+        public void FaultTooTallForTheRectanglePrintsOnItsOwnPage()
+        {
+            string tall = "E101" + string.Concat(Enumerable.Repeat(" brake lamp circuit open", 14));
+            Ticket ticket = Print(new[] { VIN, "SER2", "LANR7654321", "FAIL", tall + ";E202 horn", "T1" }, "FailCopies=1");
+            Assert.Equal("", ticket.Output);
+            Assert.Equal(2, ticket.Pages);
+            Assert.Contains("E101 brake lamp", ticket.Text);
+            Assert.StartsWith("E202 horn", Run(ticket.Dir, "pdftotext", "-f", "2", Pdf, "-")
+                .Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("E") || l.StartsWith(";")));
+        }
+
+        [Fact]
         public void UnlistedOrLowerCaseBarcodeTypeStillNamesItsFile()
         {
             Ticket ticket = Print(new[] { VIN, "SN42", "LANR7654321", "PASS", "", "T7" },
