@@ -206,6 +206,8 @@ namespace PrintZDBarCode
                 // the "FAILED" text.
                 image1D.RotateFlip(RotateFlipType.Rotate90FlipNone);
                 graphics.DrawImage(image1D, 330, 5);
+                // Disposing releases the file, so the next page can write the barcode again.
+                image1D.Dispose();
                 graphics.DrawString("FAILED", boldFont, brush, 360, 10, stringFormat);
             }
             catch (Exception exc)
