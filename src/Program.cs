@@ -153,9 +153,9 @@ namespace PrintZDBarCode
             try
             {
                 Graphics graphics = e.Graphics;
-                // The first four characters are skipped. For "ABCD1234567" this gives "1234567".
-                // Line 145 prints "123" and line 146 prints "4567" in the larger font.
-                string FCAISSO = LANRERIANumber.Substring(4);
+                // The first four characters are skipped. For "ABCD1234567" this gives "1234567",
+                // printed as "123" and then "4567" in the larger font.
+                string LANRERIADigits = LANRERIANumber.Substring(4);
                 Font font1 = new Font("Times New Roman", 12, FontStyle.Bold);
                 Font font2 = new Font("Times New Roman", 14, FontStyle.Bold);
                 Font font3 = new Font("Times New Roman", 8, FontStyle.Bold);
@@ -163,8 +163,8 @@ namespace PrintZDBarCode
                 graphics.DrawString(GetSetting("FirstSuperscript"), font3, brush, 0, 5);
                 graphics.DrawString(GetSetting("FirstHeader"), font2, brush, 15, 5);
                 graphics.DrawString(GetSetting("FirstPrefix"), font1, brush, 280, 5);
-                graphics.DrawString(FCAISSO.Substring(0, 3), font1, brush, 300, 5);
-                graphics.DrawString(FCAISSO.Substring(3), font2, brush, 330, 2);
+                graphics.DrawString(LANRERIADigits.Substring(0, 3), font1, brush, 300, 5);
+                graphics.DrawString(LANRERIADigits.Substring(3), font2, brush, 330, 2);
                 graphics.DrawString(GetSetting("SecondSuperscript"), font3, brush, 0, 25);
                 graphics.DrawString(GetSetting("SecondHeader"), font2, brush, 15, 25);
                 graphics.DrawString(GetSetting("SecondPrefix"), font1, brush, 280, 25);
