@@ -100,8 +100,7 @@ namespace PrintZDBarCode
             try
             {
                 PrintDocument pd = new PrintDocument();
-                Margins margins = new Margins(10, 10, 10, 10);
-                pd.DefaultPageSettings.Margins = margins;
+                pd.DefaultPageSettings.Margins = new Margins(10, 10, 10, 10);
                 // With OriginAtMargins, every drawing coordinate below is relative to the 10-unit
                 // margins rather than the paper edge.
                 pd.OriginAtMargins = true;                
@@ -131,14 +130,14 @@ namespace PrintZDBarCode
                         // left of the list for the next page's pass.
                         if (arrList.Count > 1) faultList = faultList.Substring(arrList[0].ToString().Length + 1);
                         arrList.RemoveAt(0);
-                    };
+                    }
                     // Printing continues while chunks remain, so a long fault list spans as many
                     // pages as the rectangle needs.
                     e.HasMorePages = (arrList.Count > 0);
                 };
                 // The copy count comes from PassCopies or FailCopies. A missing or non-numeric
                 // setting throws, and the outer catch reports it, so nothing is printed.
-                pd.PrinterSettings.Copies = (short)(status.ToUpper() == "PASS" ? short.Parse(GetSetting("PassCopies")) : short.Parse(GetSetting("FailCopies")));
+                pd.PrinterSettings.Copies = status.ToUpper() == "PASS" ? short.Parse(GetSetting("PassCopies")) : short.Parse(GetSetting("FailCopies"));
                 pd.PrinterSettings.PrinterName = GetSetting("PrinterName");
                 pd.Print();
             }
